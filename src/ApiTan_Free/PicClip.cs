@@ -410,7 +410,7 @@ namespace ApiTan_Free
             Graphics gpx = Graphics.FromImage(bitmap);
             switch (cf.sType)
             {
-                case ColorScale.ScaleType.Normal:
+                case ColorScale.ScaleType.Liner:
                     min = cf.Min;
                     max = cf.Max;
                     break;
@@ -451,7 +451,7 @@ namespace ApiTan_Free
                             break;
                         case GType.IL:
                         case GType.BR:
-                            // With Normal limits 0 and 1 and a 256-entry table, a value 0.5 gives
+                            // With Liner limits 0 and 1 and a 256-entry table, a value 0.5 gives
                             // level (0.5 - 0) / 1 * 255 = 127.
                             iLevel = (int)(
                                 ((double)buff[y, x] - min) /
