@@ -293,7 +293,8 @@ namespace ApiTan_Free
                 {
                     for (int x = 0; x < bmpWidth; x++)
                     {
-                        RGB = bmp.GetPixel(x, y);
+                        // 2: 左右反転、3: 180°回転、4: 上下反転（CalculateLRGB.Calculate と同じ対応）
+                        RGB = bmp.GetPixel((rot == 2 || rot == 3) ? (bmpWidth - 1 - x) : x, (rot == 3 || rot == 4) ? (bmpHeight - 1 - y) : y);
                         red[y, x] = RGB.R;
                         green[y, x] = RGB.G;
                         blue[y, x] = RGB.B;
@@ -301,13 +302,13 @@ namespace ApiTan_Free
                 }
                 else
                 {
-                    // 90° 、左90° の回転処理
+                    // 5～8: 90° 、左90° の回転処理（反転を含む）
                     for (int x = 0; x < bmpWidth; x++)
                     {
                         // For turned images the pixel at logical (x, y) is fetched from stored
-                        // column y and row bmpWidth-1-x, rotating the grid a quarter turn; with
-                        // bmpWidth 4, logical x 0 reads stored row 3.
-                        RGB = bmp.GetPixel(y, (bmpWidth - 1 - x));
+                        // column y (bmpHeight-1-y for 5 and 8) and row x (bmpWidth-1-x for 5 and
+                        // 6), as CalculateLRGB.Calculate maps them.
+                        RGB = bmp.GetPixel((rot == 5 || rot == 8) ? (bmpHeight - 1 - y) : y, (rot == 5 || rot == 6) ? (bmpWidth - 1 - x) : x);
                         red[y, x] = RGB.R;
                         green[y, x] = RGB.G;
                         blue[y, x] = RGB.B;
