@@ -185,7 +185,7 @@ namespace ApiTan_Free
                     obj = null;
                 }
             }
-            bmpLmi.Save(DirName + "\\" + fname + ".s1024lm.jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
+            bmpLmi.Save(Path.Combine(DirName, fname + ".s1024lm.jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
             gr.Dispose();
             bmpLmi.Dispose();
             if (MainForm.StopFlag.AllStop) return true;
@@ -239,7 +239,7 @@ namespace ApiTan_Free
                     obj = null;
                 }
             }
-            bmpNB.Save(DirName + "\\" + fname + ".s1024br.jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
+            bmpNB.Save(Path.Combine(DirName, fname + ".s1024br.jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
             gr.Dispose();
             bmpNB.Dispose();
             if (MainForm.StopFlag.AllStop) return true;
@@ -364,7 +364,7 @@ namespace ApiTan_Free
             MoniMesg.SetMessage("一覧画像を保存します");
 
             // Only the summary is saved as PNG; the maps are saved as JPEG.
-            bmp.Save(DirName + "\\" + fname + ".Summary.png", System.Drawing.Imaging.ImageFormat.Png);
+            bmp.Save(Path.Combine(DirName, fname + ".Summary.png"), System.Drawing.Imaging.ImageFormat.Png);
             bmp.Dispose();
             g.Dispose();
             pc.Dispose();
