@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -47,12 +48,13 @@ namespace ApiTan_Free
             ColorScale.InitColorTable();
 
             string[] args = Environment.GetCommandLineArgs();
-            // Files passed on the command line are converted and the form is disposed straight
-            // away, so no window is left for that run.
+            // Files passed on the command line (after the program's own path) are converted, and
+            // the form is disposed once bkgMain has finished, so no window is shown for that run.
             if (args.Length > 1)
             {
                 //初期表示の画像を追加していく
-                apitanChange(args);
+                apitanChange(args.Skip(1).ToArray());
+                while (bkgMain.IsBusy) Application.DoEvents();
                 this.Dispose();
             }
 
