@@ -74,11 +74,12 @@ namespace TelveNo
                 using (var fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
                     // The second read overwrites the whole 8-byte buffer with bytes 4..11, so the
-                    // chunk size read here is discarded and the buffer ends up holding only the
-                    // two tags.
+                    // chunk size read here is discarded and the buffer ends up holding "LHDR" and
+                    // the first four letters of "ZALVONOR", which Save writes before the width at
+                    // offset 12.
                     fs.Read(reader, 0, 4);//LHDR
                     fs.Read(reader, 0, 8);//ZALVONOR
-                    if (System.Text.Encoding.ASCII.GetString(reader) != (HeaderChunkCode + HeaderDataTypeCode))
+                    if (System.Text.Encoding.ASCII.GetString(reader) != (HeaderChunkCode + HeaderDataTypeCode).Substring(0, 8))
                     {
                         return false;
                     }
