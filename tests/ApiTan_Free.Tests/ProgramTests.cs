@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Xunit;
 
 // MoniMesg と StopFlag はプロセスで共有なので、テストは順に実行する

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Xml.Linq;
 using TelveNo;
 using VELRIVIA;
 using Xunit;
@@ -167,7 +166,8 @@ namespace ApiTan_Free.Tests
 
             var big = u.Resize(data, 2.0, ArrayUtil.Interpolation.Bilinear);
             Assert.Equal(new[] { 4, 6 }, new[] { big.GetLength(0), big.GetLength(1) });
-            Assert.Equal(new[] { 1, 2 }, new[] { u.Resize(data, 2, 1, ArrayUtil.Interpolation.Bicubic).GetLength(0), u.Resize(data, 2, 1, ArrayUtil.Interpolation.Bicubic).GetLength(1) });
+            var small = u.Resize(data, 2, 1, ArrayUtil.Interpolation.Bicubic);
+            Assert.Equal(new[] { 1, 2 }, new[] { small.GetLength(0), small.GetLength(1) });
 
             Assert.Equal(21, u.Sum(data));
             Assert.Equal(3.5, u.Mean(data));

@@ -19,10 +19,10 @@ namespace Wavelet.DiscreteWavelet
 			0.4910559419267466, 0.787641141030194, 0.3379294217276218, -0.07263752278646252,
 			-0.021060292512300564, 0.04472490177066578, 0.0017677118642428036, -0.007800708325034148 };
 
-		public readonly double[] DecLo;
-		public readonly double[] DecHi;
-		public readonly double[] RecLo;
-		public readonly double[] RecHi;
+		internal readonly double[] DecLo;
+		internal readonly double[] DecHi;
+		internal readonly double[] RecLo;
+		internal readonly double[] RecHi;
 
 		public DiscreteWavelet(WaveletName name, int order)
 		{
