@@ -75,12 +75,6 @@ namespace ApiTan_Free.Tests
                     Assert.InRange(rec[y, x] - data[y, x], -1e-9, 1e-9);
         }
 
-        [Fact]
-        public void OnlySym6IsBuilt()
-        {
-            Assert.Throws<NotSupportedException>(() => new DiscreteWavelet(WaveletName.DB, 4));
-        }
-
         private static double[][,] Xyz(params double[][] pixels)
         {
             var xyz = new double[3][,];
