@@ -17,8 +17,8 @@ namespace ApiTan_Free
 
         internal static void DoThread(BackgroundWorker sender, Param param)
         {
-            // Missing files are skipped without a message. A load or Exif failure returns at once,
-            // leaving the rest of the list unprocessed.
+            // Missing files are skipped without a message. A load or Exif failure is reported, and
+            // the next file in the list is processed.
             for (int nf = 0; nf < param.Filenames.Length; nf++)
             {
                 if (MainForm.StopFlag.AllStop) break;
@@ -35,7 +35,7 @@ namespace ApiTan_Free
                     catch (Exception)
                     {
                         MoniMesg.SetMessage("ファイルが読み込めませんでした");
-                        return;
+                        continue;
                     }
 
                     Utility.GetExif exif = new Utility.GetExif(BaseBmp);
@@ -60,7 +60,7 @@ namespace ApiTan_Free
                     if (exif.Exposure == double.MinValue || exif.F_Number == double.MinValue || exif.Iso == double.MinValue)
                     {
                         MoniMesg.SetMessage("Exifデータが見つかりませんでした");
-                        return;
+                        continue;
                     }
 
                     //画像サイズ

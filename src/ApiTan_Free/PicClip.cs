@@ -306,9 +306,9 @@ namespace ApiTan_Free
                     for (int x = 0; x < bmpWidth; x++)
                     {
                         // For turned images the pixel at logical (x, y) is fetched from stored
-                        // column y (bmpHeight-1-y for 5 and 8) and row x (bmpWidth-1-x for 5 and
-                        // 6), as CalculateLRGB.Calculate maps them.
-                        RGB = bmp.GetPixel((rot == 5 || rot == 8) ? (bmpHeight - 1 - y) : y, (rot == 5 || rot == 6) ? (bmpWidth - 1 - x) : x);
+                        // column y (bmpHeight-1-y for 7 and 8) and row x (bmpWidth-1-x for 6 and
+                        // 7), as CalculateLRGB.Calculate maps them.
+                        RGB = bmp.GetPixel((rot == 7 || rot == 8) ? (bmpHeight - 1 - y) : y, (rot == 6 || rot == 7) ? (bmpWidth - 1 - x) : x);
                         red[y, x] = RGB.R;
                         green[y, x] = RGB.G;
                         blue[y, x] = RGB.B;
@@ -323,11 +323,6 @@ namespace ApiTan_Free
         {
             if (bmp == null)
                 return false;
-            width = pixWidth;
-            height = pixHeight;
-            red = new byte[height, width];
-            green = new byte[height, width];
-            blue = new byte[height, width];
             // The image is scaled by shrink and a pixWidth by pixHeight window is taken about its
             // centre; with a 1000 pixel width, shrink 0.5 and pixWidth 200, pbx is 250 - 100 =
             // 150.
@@ -337,7 +332,8 @@ namespace ApiTan_Free
             if (pbx < 0 || pby < 0)
                 return false;
             // The window is refused unless its far edge, mapped back by dividing by shrink, stays
-            // strictly inside the source, so GetPixel never leaves the bitmap.
+            // strictly inside the source, so GetPixel never leaves the bitmap. A refused window
+            // leaves the size and the channels as they were.
             if (((pbx + pixWidth) / shrink) >= bmp.Width || ((pby + pixHeight) / shrink) >= bmp.Height)
                 return false;
 
@@ -593,7 +589,11 @@ namespace ApiTan_Free
             Bitmap bitmap = null;
             using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
-                bitmap = (Bitmap)Image.FromStream(stream);
+                // The image reads its stream for as long as it lives, so it gets a copy in memory
+                // and the file itself is closed here.
+                var memory = new MemoryStream();
+                stream.CopyTo(memory);
+                bitmap = (Bitmap)Image.FromStream(memory);
             }
             return bitmap;
         }
@@ -731,7 +731,6 @@ namespace ApiTan_Free
         /// Filterの費用計算の為に、sRGBで保有する
         public bool lRGB2sRGB(float[,] reds, float[,] greens, float[,] blues, ColorBit bit = ColorBit.BIT_8, Type type = Type.ALL)
         {
-            // For NORMALIZATION rounds is 1, and the clamp below then maps every value to 0.
             int rounds = 1;
 
             switch (bit)
@@ -768,17 +767,17 @@ namespace ApiTan_Free
                         // decode.
                         buff = (int)(Math.Pow(reds[y, x], 1 / Sigma) * rounds + 0.5);
                         buff = (buff < 0) ? 0 : buff;
-                        // Values reaching rounds are held at rounds-1 so they fit the channel; for
-                        // BIT_10 that is 1023, which the byte cast then truncates.
-                        buff = (buff >= rounds) ? (rounds - 1) : buff;
+                        // Values above 255 are held at 255 so they fit the byte channel, for BIT_10
+                        // and NORMALIZATION as for BIT_8.
+                        buff = (buff > byte.MaxValue) ? byte.MaxValue : buff;
                         cred[y, x] = (byte)buff;
                         buff = (int)(Math.Pow(greens[y, x], 1 / Sigma) * rounds + 0.5);
                         buff = (buff < 0) ? 0 : buff;
-                        buff = (buff >= rounds) ? (rounds - 1) : buff;
+                        buff = (buff > byte.MaxValue) ? byte.MaxValue : buff;
                         cgreen[y, x] = (byte)buff;
                         buff = (int)(Math.Pow(blues[y, x], 1 / Sigma) * rounds + 0.5);
                         buff = (buff < 0) ? 0 : buff;
-                        buff = (buff >= rounds) ? (rounds - 1) : buff;
+                        buff = (buff > byte.MaxValue) ? byte.MaxValue : buff;
                         cblue[y, x] = (byte)buff;
                     }
                 }
@@ -799,15 +798,15 @@ namespace ApiTan_Free
                     {
                         buff = (int)(Math.Pow(reds[y, x], 1 / Sigma) * rounds + 0.5);
                         buff = (buff < 0) ? 0 : buff;
-                        buff = (buff >= rounds) ? (rounds - 1) : buff;
+                        buff = (buff > byte.MaxValue) ? byte.MaxValue : buff;
                         red[y, x] = (byte)buff;
                         buff = (int)(Math.Pow(greens[y, x], 1 / Sigma) * rounds + 0.5);
                         buff = (buff < 0) ? 0 : buff;
-                        buff = (buff >= rounds) ? (rounds - 1) : buff;
+                        buff = (buff > byte.MaxValue) ? byte.MaxValue : buff;
                         green[y, x] = (byte)buff;
                         buff = (int)(Math.Pow(blues[y, x], 1 / Sigma) * rounds + 0.5);
                         buff = (buff < 0) ? 0 : buff;
-                        buff = (buff >= rounds) ? (rounds - 1) : buff;
+                        buff = (buff > byte.MaxValue) ? byte.MaxValue : buff;
                         blue[y, x] = (byte)buff;
                     }
                 }
