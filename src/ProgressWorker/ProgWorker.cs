@@ -128,12 +128,12 @@ namespace ProgressWorker
             PBQueue.Enqueue(p);
             Qlock.Set();
 
-            // Sleeps waitms/10 ms about waitms/10+1 times, e.g. waitms 1000 gives 101 sleeps of
-            // 100 ms, roughly ten times waitms.
+            // Waits waitms in 10 ms slices, as Report counts its WaitTime; e.g. waitms 1000 gives
+            // 100 sleeps of 10 ms.
             int WaitTime = (waitms / 10);
-            for (int i = 0; i <= (waitms / 10); i++)
+            for (int i = 0; i < WaitTime; i++)
             {
-                System.Threading.Thread.Sleep(WaitTime);
+                System.Threading.Thread.Sleep(10);
                 Application.DoEvents();
             }
             // A second item at 100 carries the requested visibility, so the bar stays visible at
@@ -209,8 +209,9 @@ namespace ProgressWorker
         public void Publish(string text)
         {
             Param prm = new Param(text);
-            // Param(string) keeps Value at its default of 10, so this estimate treats the job as
-            // 10 % done.
+            // A text-only update keeps the last published percentage, so the bar stays where it is
+            // and the estimate uses the job's progress.
+            prm.Value = PreValue;
             if (StartTime < DateTime.Now && prm.Value > 0)
             {
                 DateTime Now = DateTime.Now;
