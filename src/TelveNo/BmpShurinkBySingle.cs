@@ -14,7 +14,7 @@ namespace TelveNo
 
         /// <summary>
         /// Progress percentage added per output row. Gradually sets it so that all rows of all
-        /// passes add up to 100 points.
+        /// passes add up to 90 points, from the start at 10 to 100.
         /// </summary>
         static double ProgressDif = 1.0;
         /// <summary>
@@ -68,12 +68,11 @@ namespace TelveNo
                 for (int i = 0; i < image2Width; i++)
                 {
                     // Math.Round uses banker's rounding, so .5 goes to the even index. Near the
-                    // right or bottom edge the rounded index can reach the source width or height.
-                    int xx = (int)Math.Round(i / zoomFactorX);
-                    int yy = (int)Math.Round(j / zoomFactorY);
+                    // right or bottom edge the rounded index can reach the source width or height,
+                    // so it is held at the last column or row.
+                    int xx = Math.Min((int)Math.Round(i / zoomFactorX), image1Width - 1);
+                    int yy = Math.Min((int)Math.Round(j / zoomFactorY), image1Height - 1);
 
-                    // An index that rounds past the last row or column fails this test, and that
-                    // output pixel keeps its default value of 0.
                     if (xx < image1Width && yy < image1Height)
                     {
                         out2Dat[j, i] = dat[yy, xx];
@@ -574,7 +573,7 @@ namespace TelveNo
             }
             allHeight += height2;
 
-            ProgressDif = 100.0 / allHeight;
+            ProgressDif = 90.0 / allHeight;
             // Progress starts at 10 percent rather than 0.
             ProgressCnt = 10.0;
 
@@ -671,8 +670,8 @@ namespace TelveNo
             {
                 for (int i = 0; i < image2Width; i++)
                 {
-                    int xx = (int)Math.Round(i / zoomFactorX);
-                    int yy = (int)Math.Round(j / zoomFactorY);
+                    int xx = Math.Min((int)Math.Round(i / zoomFactorX), image1Width - 1);
+                    int yy = Math.Min((int)Math.Round(j / zoomFactorY), image1Height - 1);
 
                     // 元の画像の範囲内の時のみ処理
                     if (xx < image1Width && yy < image1Height)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -32,9 +33,9 @@ namespace TelveNo
             System.Text.Encoding enc1 = System.Text.Encoding.GetEncoding("shift_jis");
 
             min = double.MaxValue;
-            // max starts at 0, so the reported max is never below 0 even if every value is
-            // negative. min starts at double.MaxValue and stays there if no cell is read.
-            max = 0;
+            // max starts at double.MinValue and min at double.MaxValue, and both stay there if no
+            // cell is read.
+            max = double.MinValue;
 
             string str = "";
             using (StreamReader reader = new StreamReader(CSVFilename, enc))
@@ -75,7 +76,7 @@ namespace TelveNo
                     ss = 0;
                     if (j < strArray.Length)
                     {
-                        float.TryParse(strArray[j], out ss);
+                        float.TryParse(strArray[j], NumberStyles.Float, CultureInfo.InvariantCulture, out ss);
                         values[i - startLow, j] = ss;
                         min = Math.Min(min, ss);
                         max = Math.Max(max, ss);
@@ -125,7 +126,7 @@ namespace TelveNo
                     if (j < strArray.Length)
                     {
                         // TryParse leaves 0 on failure, so text cells become 0.
-                        double.TryParse(strArray[j], out ss);
+                        double.TryParse(strArray[j], NumberStyles.Float, CultureInfo.InvariantCulture, out ss);
                         values[i - startLow, j] = ss;
                     }
                 }
@@ -155,10 +156,9 @@ namespace TelveNo
                 {
                     str = reader.ReadLine();
                     str = str.Replace("\r", "").Replace("\n", "");
-                    // The width is taken from the line read when startLow non-blank lines have
-                    // been counted. Blank lines do not advance lineCnt, so a blank line at that
-                    // point can set the width.
-                    if (lineCnt == startLow && strArray == null)
+                    // The width is taken from the first non-blank line read when startLow non-blank
+                    // lines have been counted. Blank lines do not advance lineCnt.
+                    if (lineCnt == startLow && strArray == null && str != "")
                     {
                         strArray = str.Split(',');
                         width = strArray.Length;
@@ -254,7 +254,7 @@ namespace TelveNo
             {
                 // Only the first line is read. It is expected to hold width,height and optionally
                 // the view angle.
-                str = reader.ReadLine();
+                str = reader.ReadLine() ?? "";
             }
             string[] strArray_2 = str.Replace("\r\n", "\n").Split('\n');
             int maxCol = strArray_2.Length;
@@ -299,7 +299,7 @@ namespace TelveNo
             string str = "";
             using (StreamReader reader = new StreamReader(CSVFilename, enc))
             {
-                str = reader.ReadLine();
+                str = reader.ReadLine() ?? "";
             }
             string[] strArray_2 = str.Replace("\r\n", "\n").Split('\n');
             int maxCol = strArray_2.Length;
@@ -318,7 +318,7 @@ namespace TelveNo
             {
                 int.TryParse(strArray[0], out width);
                 int.TryParse(strArray[1], out height);
-                double.TryParse(strArray[2], out HorizontalViewAngle);
+                double.TryParse(strArray[2], NumberStyles.Float, CultureInfo.InvariantCulture, out HorizontalViewAngle);
             }
             else if (strArray.Length >= 2)
             {

@@ -380,7 +380,7 @@ namespace TelveNo
             byte[] bytes;
             double maxlumi;
 			
-			using (System.IO.BinaryReader br = new System.IO.BinaryReader(new System.IO.FileStream(filename, System.IO.FileMode.Open)))
+			using (System.IO.BinaryReader br = new System.IO.BinaryReader(new System.IO.FileStream(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read)))
             {
                 byte[] reader= br.ReadBytes(4);
 				int chunkSize= reader[0] + reader[1] * 256 + reader[2] * 256 * 256 + reader[3] * 256 * 256 * 256;
