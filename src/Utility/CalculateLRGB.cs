@@ -330,7 +330,7 @@ namespace Utility
                     else if (rot == 5)
                     {
                         //反時計回り90°回転
-                        byteIndex = 4 * ((height - 1 - j) + (width - 1 - i) * height);
+                        byteIndex = 4 * (j + (i) * height);
                     }
                     else if (rot == 6)
                     {
@@ -339,7 +339,7 @@ namespace Utility
                     else if (rot == 7)
                     {
                         //反時計回り270°=時計回り90°回転
-                        byteIndex = 4 * (j + (i) * height);
+                        byteIndex = 4 * ((height - 1 - j) + (width - 1 - i) * height);
                     }
                     else if (rot == 8)
                     {

@@ -3,6 +3,7 @@ namespace Utility
     using System;
     using System.Drawing;
     using System.Drawing.Imaging;
+    using System.Globalization;
     using System.Text;
 
     /// Exif Propertyを取得するクラス
@@ -122,12 +123,12 @@ namespace Utility
             {
                 property = bmp.PropertyItems[index];
                 // Exif timestamps use colons in the date, such as "2010:05:01 12:00:00"; the
-                // colons are turned into slashes so DateTime.Parse accepts the string. A malformed
-                // value throws out of the constructor.
+                // colons are turned into slashes so DateTime.TryParse accepts the string. A zeroed
+                // or malformed value leaves the field at MinValue.
                 var split_value = Encoding.UTF8.GetString(property.Value).Trim('\0').Split(' ');
                 if (split_value.Length >= 2)
                 {
-                    DT_Capture = System.DateTime.Parse(split_value[0].Replace(":", "/") + " " + split_value[1]);
+                    System.DateTime.TryParse(split_value[0].Replace(":", "/") + " " + split_value[1], CultureInfo.InvariantCulture, DateTimeStyles.None, out DT_Capture);
                 }
             }
 
@@ -199,7 +200,7 @@ namespace Utility
                 var split_value = Encoding.UTF8.GetString(property.Value).Trim('\0').Split(' ');
                 if (split_value.Length >= 2)
                 {
-                    DT_Original = System.DateTime.Parse(split_value[0].Replace(":", "/") + " " + split_value[1]);
+                    System.DateTime.TryParse(split_value[0].Replace(":", "/") + " " + split_value[1], CultureInfo.InvariantCulture, DateTimeStyles.None, out DT_Original);
                 }
             }
 
@@ -210,7 +211,7 @@ namespace Utility
                 var split_value = Encoding.UTF8.GetString(property.Value).Trim('\0').Split(' ');
                 if (split_value.Length >= 2)
                 {
-                    DT_Digitized = System.DateTime.Parse(split_value[0].Replace(":", "/") + " " + split_value[1]);
+                    System.DateTime.TryParse(split_value[0].Replace(":", "/") + " " + split_value[1], CultureInfo.InvariantCulture, DateTimeStyles.None, out DT_Digitized);
                 }
             }
 
