@@ -334,10 +334,10 @@ namespace VELRIVIA
         {
             // The weights are indexed as follows: w[0] is an additive offset, w[1] scales the
             // base, and w[2 + i] scales detail level i. The table has room for 11 detail levels,
-            // which is a 2048-pixel short side.
+            // which is a 2048-pixel short side; a larger image is decomposed to 11 levels.
             double[] w = { 4.653434779, 1.430639643, 4.128975321, 3.857287707, 3.655009241, 3.313641191, 3.816088384, 3.208502381, 3.050865954, 2.973450059, 2.919884016, 2.436252246, 2.430870067 };
             double[,] K1 = EscapeInfinityLog10(EvenExpand(K));
-            var decompose1 = DWT.Decomposition(K1, L);
+            var decompose1 = DWT.Decomposition(K1, Math.Min(L, w.Length - 2));
             double[,] Ac = decompose1.Item1;
             double[][][,] Nc = decompose1.Item2;
             Util.Multiply(Ac, w[1]);
@@ -845,9 +845,9 @@ namespace VELRIVIA
                 {
                     Ac = LmAcNcs[i].Item1;
                     Nc = LmAcNcs[i].Item2;
-                    for (int j = 0; j < Ac.GetLength(0) && j < Nc.GetLength(0); j++)
+                    for (int j = 0; j < Ac.GetLength(0) && j < Nc.GetLength(0) && j < convertLRGB[i].GetLength(0); j++)
                     {
-                        for (int k = 0; k < Ac.GetLength(1) && k < Nc.GetLength(1); k++)
+                        for (int k = 0; k < Ac.GetLength(1) && k < Nc.GetLength(1) && k < convertLRGB[i].GetLength(1); k++)
                         {
                             convertLRGB[i][j,k] = Math.Pow(10, (Ac[j,k] * keisu + Nc[j,k]));
                         }
