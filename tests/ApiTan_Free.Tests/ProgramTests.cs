@@ -91,18 +91,16 @@ namespace ApiTan_Free.Tests
         }
 
         [Fact]
-        public void PhotoWithoutExifOrNoImageStopsWithItsMessage()
+        public void PhotoWithoutExifOrNoImageIsReportedAndTheNextIsConverted()
         {
             string noexif = Copy("noexif.jpg", "n.jpg");
-            var messages = DoThread(noexif);
-            Assert.Equal("Exifデータが見つかりませんでした", messages.Last());
-            Assert.Single(Directory.GetFiles(dir));
-
             string text = Path.Combine(dir, "t.jpg");
             File.WriteAllText(text, "not a picture");
-            messages = DoThread(text, Copy("photo.jpg", "p2.jpg"));
-            Assert.Equal("ファイルが読み込めませんでした", messages.Last());
-            Assert.False(File.Exists(Path.Combine(dir, "p2.s1024lm.jpg")));
+            var messages = DoThread(noexif, text, Copy("photo.jpg", "p2.jpg"));
+            Assert.Equal(new[] { "n.jpg の処理を行います", "Exifデータが見つかりませんでした", "t.jpg の処理を行います", "ファイルが読み込めませんでした", "p2.jpg の処理を行います" }, messages.Take(5));
+            Assert.False(File.Exists(Path.Combine(dir, "n.s1024lm.jpg")));
+            Assert.True(File.Exists(Path.Combine(dir, "p2.s1024lm.jpg")));
+            Assert.Equal("■■■ Finished ■■■", messages.Last());
         }
 
         [Fact]

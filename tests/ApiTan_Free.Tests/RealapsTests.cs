@@ -36,6 +36,15 @@ namespace ApiTan_Free.Tests
             Assert.Equal(20, br.GetLength(1));
             foreach (var v in br)
                 Assert.Equal(4.635 + 1.495 * 2, v, 9);
+
+            // Lm2Br: 輝度 1 (log10 で 0) は定数の重みだけになる。短辺 4096 画素は 12 レベルだが、重みは 11 レベル分
+            var lm = new double[4096, 4096];
+            for (int y = 0; y < 4096; y++)
+                for (int x = 0; x < 4096; x++)
+                    lm[y, x] = 1;
+            var lb = realaps.Lm2Br(lm);
+            Assert.Equal(4096, lb.GetLength(0));
+            Assert.Equal(4.653434779, lb[4095, 4095], 9);
         }
 
         [Fact]
@@ -148,10 +157,11 @@ namespace ApiTan_Free.Tests
             Assert.Equal(0.4, shown[1][1, 0], 12);
             Assert.Equal(40, realaps.Lm2Max(TelveNo.BmpShurinkBySingle.Double2SingleArray(lrgb[0])));
 
-            // 表示より明るい場面は圧縮される
-            for (int c = 0; c < 3; c++) lrgb[c] = new double[,] { { 10, 2000, 30, 4000 }, { 40, 3000, 20, 1000 } };
-            realaps.RealAppearance(lrgb, 100, out keisu);
+            // 表示より明るい場面は圧縮される（奇数の大きさでも元の大きさで返る）
+            for (int c = 0; c < 3; c++) lrgb[c] = new double[,] { { 10, 2000, 30, 4000, 50 }, { 40, 3000, 20, 1000, 60 }, { 1, 2, 3, 4, 5 } };
+            shown = realaps.RealAppearance(lrgb, 100, out keisu);
             Assert.True(keisu < 1);
+            Assert.Equal(new[] { 3, 5 }, new[] { shown[0].GetLength(0), shown[0].GetLength(1) });
         }
     }
 }

@@ -71,6 +71,12 @@ namespace ApiTan_Free.Tests
                 Assert.Equal(max, r.getMaxLuminance(), 4);
                 Assert.Contains("<note>x</note>", r.Xml);
             }
+
+            // 読み取り専用で開かれているファイルも読める
+            using (new FileStream(plain, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.Equal(zalvonor.enmErrorMessage.Success, new zalvonor().ReadTelveNo(plain));
+            }
         }
 
         [Fact]
@@ -149,6 +155,14 @@ namespace ApiTan_Free.Tests
                 BmpShurinkBySingle.Gradually(ref a, ref b, ref c, ref max, 13, 9, m, false);
                 Assert.Equal(new[] { 9, 13 }, new[] { b.GetLength(0), b.GetLength(1) });
             }
+            // 最近傍の拡大では最後の列も元の値になる
+            var row = new float[,] { { 1, 2 } };
+            Assert.Equal(new float[,] { { 1, 1, 2, 2 } }, BmpShurinkBySingle.NearestNeighbor(row, 4, 1));
+            float[,] r0 = row, r1 = row, r2 = row;
+            double peak = 0;
+            BmpShurinkBySingle.NearestNeighbor(ref r0, ref r1, ref r2, ref peak, 4, 1);
+            Assert.Equal(new float[,] { { 1, 1, 2, 2 } }, r1);
+
             var same = BmpShurinkBySingle.Gradually(src, 10, 7, BmpShurinkBySingle.Method.BiCubic);
             Assert.NotSame(src, same);
             Assert.Equal(src, same);

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
 using ProgressWorker;
 using Utility;
 using Xunit;
@@ -36,6 +39,30 @@ namespace ApiTan_Free.Tests
                 var exif = new GetExif(bmp);
                 Assert.Equal(1 / 125.0, exif.Exposure, 9);
                 Assert.Equal(4, exif.F_Number);
+                Assert.Equal(100, exif.Iso);
+
+                // 日時が 0 で埋められた写真も読め、日時は既定のまま。日時は仏暦の文化でも西暦で読む
+                var item = bmp.PropertyItems[0];
+                item.Type = 2;
+                item.Value = Encoding.ASCII.GetBytes("0000:00:00 00:00:00\0");
+                item.Len = item.Value.Length;
+                item.Id = 306;
+                bmp.SetPropertyItem(item);
+                item.Id = 36867;
+                item.Value = Encoding.ASCII.GetBytes("2010:05:01 12:00:00\0");
+                bmp.SetPropertyItem(item);
+                var culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+                try
+                {
+                    exif = new GetExif(bmp);
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
+                Assert.Equal(DateTime.MinValue, exif.DT_Capture);
+                Assert.Equal(new DateTime(2010, 5, 1, 12, 0, 0), exif.DT_Original);
                 Assert.Equal(100, exif.Iso);
             }
         }
@@ -83,7 +110,9 @@ namespace ApiTan_Free.Tests
             Assert.Equal(3, Items(pw).Count);
             Assert.Equal(40, Items(pw).Last().Value);
 
-            pw.Finish(false);
+            var watch = Stopwatch.StartNew();
+            pw.Finish(false, 1000);
+            Assert.InRange(watch.ElapsedMilliseconds, 900, 5000);
             Assert.Equal(new[] { true, false }, Items(pw).Skip(3).Select(p => p.Visible));
             Assert.All(Items(pw).Skip(3), p => Assert.Equal(100, p.Value));
 
@@ -91,6 +120,9 @@ namespace ApiTan_Free.Tests
             pw.Publish(50);
             pw.Publish(50);
             Assert.Equal(2, Items(pw).Count);
+            // 文字だけの更新は進捗を変えない
+            pw.Publish("half");
+            Assert.Equal(50, Items(pw).Last().Value);
             pw.Publish_End();
             var end = Assert.Single(Items(pw));
             Assert.False(end.Visible);
@@ -135,6 +167,30 @@ namespace ApiTan_Free.Tests
             pc.SetClipLocation(0, 290, 10, 10);
             Assert.True(pc.GetAveRGB(ref r, ref g, ref b));
             Assert.True(r > 200 && g < 60 && b < 60);
+
+            // 5 は転置で赤が左上、7 は逆の転置で青が左上（CalculateLRGB も同じ）
+            byte[] jpeg = File.ReadAllBytes(turned8);
+            int at = Enumerable.Range(0, jpeg.Length).First(i => jpeg[i] == 0x12 && jpeg[i + 1] == 1 && jpeg[i + 2] == 3) + 8;
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".jpg");
+            try
+            {
+                foreach (byte o in new byte[] { 5, 7 })
+                {
+                    jpeg[at] = o;
+                    File.WriteAllBytes(path, jpeg);
+                    var turned = new PicClip(path);
+                    Assert.True(turned.ReadRGB());
+                    var lrgb = new CalculateLRGB();
+                    Assert.Equal(enmLrgbErrorMessage.Success, lrgb.Calculate(new[] { path }));
+                    Assert.Equal(o == 5, turned.red[5, 5] > 200 && turned.blue[5, 5] < 60);
+                    Assert.Equal(o == 7, turned.blue[5, 5] > 200 && turned.red[5, 5] < 60);
+                    Assert.Equal(o == 5, lrgb.LRGB[0][5, 5] > lrgb.LRGB[2][5, 5]);
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         [Fact]
@@ -148,7 +204,18 @@ namespace ApiTan_Free.Tests
                 Assert.Equal(bmp.GetPixel(120, 90).G, pc.green[0, 0]);
                 Assert.Equal(bmp.GetPixel(198, 148).G, pc.green[29, 39]);
                 Assert.False(pc.ReadRGB(bmp, 0.5, 200, 30));
+                // 断られた窓は大きさも画素も変えない
+                Assert.Equal(new[] { 40, 30 }, new[] { pc.width, pc.height });
+                Assert.Equal(bmp.GetPixel(198, 148).G, pc.green[29, 39]);
             }
+
+            // 10 ビットと正規化の値も 1 バイトに収まる
+            var quarter = new float[,] { { 0.25f } };
+            pc.lRGB2sRGB(quarter, quarter, quarter, ColorBit.BIT_10);
+            Assert.Equal(255, pc.red[0, 0]);
+            var linear = new float[,] { { (float)Math.Pow(100, 2.2) } };
+            pc.lRGB2sRGB(linear, linear, linear, ColorBit.NORMALIZATION);
+            Assert.Equal(100, pc.green[0, 0]);
         }
 
         [Fact]
