@@ -28,8 +28,7 @@ namespace TelveNo
         {
             // Files are read as UTF-8 without a byte order mark. The Shift_JIS encoding below is
             // created but never passed to the reader.
-            System.Text.UTF8Encoding iso2022jpControllerFunctions = new System.Text.UTF8Encoding(false);
-            System.Text.Encoding enc = iso2022jpControllerFunctions;
+            System.Text.Encoding enc = new System.Text.UTF8Encoding(false);
             System.Text.Encoding enc1 = System.Text.Encoding.GetEncoding("shift_jis");
 
             min = double.MaxValue;
@@ -91,8 +90,7 @@ namespace TelveNo
         /// </summary>
         public double[,] getDataByDouble(int startLow = 0)
         {
-            System.Text.UTF8Encoding iso2022jpControllerFunctions = new System.Text.UTF8Encoding(false);
-            System.Text.Encoding enc = iso2022jpControllerFunctions;
+            System.Text.Encoding enc = new System.Text.UTF8Encoding(false);
             System.Text.Encoding enc1 = System.Text.Encoding.GetEncoding("shift_jis");
 
             string str = "";
@@ -144,8 +142,7 @@ namespace TelveNo
         {
             width = -1;
             height = -1;
-            System.Text.UTF8Encoding iso2022jpControllerFunctions = new System.Text.UTF8Encoding(false);
-            System.Text.Encoding enc = iso2022jpControllerFunctions;
+            System.Text.Encoding enc = new System.Text.UTF8Encoding(false);
             System.Text.Encoding enc1 = System.Text.Encoding.GetEncoding("shift_jis");
             string[] strArray = null;
             string str = "";
@@ -183,8 +180,7 @@ namespace TelveNo
         /// </summary>
         public double[,] getLMDataByDouble()
         {
-            System.Text.UTF8Encoding iso2022jpControllerFunctions = new System.Text.UTF8Encoding(false);
-            System.Text.Encoding enc = iso2022jpControllerFunctions;
+            System.Text.Encoding enc = new System.Text.UTF8Encoding(false);
             System.Text.Encoding enc1 = System.Text.Encoding.GetEncoding("shift_jis");
             string str = "";
             using (StreamReader reader = new StreamReader(CSVFilename, enc))
@@ -210,8 +206,7 @@ namespace TelveNo
         /// </summary>
         public float[,] getLMDataBySingle(out double min, out double max)
         {
-            System.Text.UTF8Encoding iso2022jpControllerFunctions = new System.Text.UTF8Encoding(false);
-            System.Text.Encoding enc = iso2022jpControllerFunctions;
+            System.Text.Encoding enc = new System.Text.UTF8Encoding(false);
             System.Text.Encoding enc1 = System.Text.Encoding.GetEncoding("shift_jis");
 
             min = double.MaxValue;
@@ -245,8 +240,7 @@ namespace TelveNo
             width = -1;
             height = -1;
 
-            System.Text.UTF8Encoding iso2022jpControllerFunctions = new System.Text.UTF8Encoding(false);
-            System.Text.Encoding enc = iso2022jpControllerFunctions;
+            System.Text.Encoding enc = new System.Text.UTF8Encoding(false);
             System.Text.Encoding enc1 = System.Text.Encoding.GetEncoding("shift_jis");
 
             string str = "";
@@ -292,8 +286,7 @@ namespace TelveNo
             width = -1;
             height = -1;
             HorizontalViewAngle = 0;
-            System.Text.UTF8Encoding iso2022jpControllerFunctions = new System.Text.UTF8Encoding(false);
-            System.Text.Encoding enc = iso2022jpControllerFunctions;
+            System.Text.Encoding enc = new System.Text.UTF8Encoding(false);
             System.Text.Encoding enc1 = System.Text.Encoding.GetEncoding("shift_jis");
 
             string str = "";

@@ -300,8 +300,7 @@ namespace TelveNo
         /// </summary>
         internal void CreateXYZData(float[,]lumi)
         {
-            enmOriginType OTyp = enmOriginType.sRGB;
-            enmOriginalType = OTyp;
+            enmOriginalType = enmOriginType.sRGB;
             XYZdata = new float[3][,];
             int w = lumi.GetLength(1);
             int h = lumi.GetLength(0);
@@ -337,8 +336,7 @@ namespace TelveNo
         /// </summary>
         internal void CreateXYZData(float[] lumi, int width, int height)
         {
-            enmOriginType OTyp = enmOriginType.sRGB;
-            enmOriginalType = OTyp;
+            enmOriginalType = enmOriginType.sRGB;
             XYZdata = new float[3][,];
             XYZdata[0] = new float[height, width];
             XYZdata[1] = new float[height, width];
@@ -453,7 +451,7 @@ namespace TelveNo
             if(newWidth >= Width || newHeight >= Height) { return enmErrorMessage.Success; }
             bool fIsLinearRGB = false;
             // Only images with an sRGB origin are flagged as linear RGB for the shrink.
-            if (false || enmOriginalType == enmOriginType.sRGB) { fIsLinearRGB = true; }
+            if (enmOriginalType == enmOriginType.sRGB) { fIsLinearRGB = true; }
             BmpShurinkBySingle.Gradually(ref XYZdata[0], ref XYZdata[1],ref XYZdata[2], ref MaxLuminance, newWidth, newHeight, BmpShurinkBySingle.Method.BiCubic, fIsLinearRGB, 3, worker);
             Width = newWidth;Height = newHeight;
             return err;
