@@ -451,7 +451,7 @@ namespace ApiTan_Free
                             // With Liner limits 0 and 1 and a 256-entry table, a value 0.5 gives
                             // level (0.5 - 0) / 1 * 255 = 127.
                             iLevel = (int)(
-                                ((double)buff[y, x] - min) /
+                                (buff[y, x] - min) /
                                 delta * tMaxCol
                                 );
                             break;

@@ -176,7 +176,7 @@ namespace ApiTan_Free
                     Color col = ApiTanSeal.GetPixel(y, x);
                     // Example: alpha 255 with strength 48 gives 255 - 207 = 48. Any pixel whose
                     // alpha is below 207 becomes fully transparent.
-                    c = (int)col.A - (int)(255 - DarknessWaterMark[0]); //Red
+                    c = col.A - (255 - DarknessWaterMark[0]); //Red
                     c = c < 0 ? 0 : c;
                     col = Color.FromArgb(c, col);
                     obj = new SolidBrush(col);
@@ -230,7 +230,7 @@ namespace ApiTan_Free
                 for (int y = 0; y < ApiTanSeal.Width; y++)
                 {
                     Color col = ApiTanSeal.GetPixel(y, x);
-                    c = (int)col.A - (int)(255 - DarknessWaterMark[1]); //Green
+                    c = col.A - (255 - DarknessWaterMark[1]); //Green
                     c = c < 0 ? 0 : c;
                     col = Color.FromArgb(c, col);
                     obj = new SolidBrush(col);
@@ -290,7 +290,7 @@ namespace ApiTan_Free
                 for (int y = 0; y < ApiTanSeal.Width; y++)
                 {
                     Color col = ApiTanSeal.GetPixel(y, x);
-                    c = (int)col.A - (int)(255 - DarknessWaterMark[2]); //Blue
+                    c = col.A - (255 - DarknessWaterMark[2]); //Blue
                     c = c < 0 ? 0 : c;
                     col = Color.FromArgb(c, col);
                     obj = new SolidBrush(col);
@@ -334,14 +334,14 @@ namespace ApiTan_Free
                     // For each seal pixel, one copy is drawn over each thumbnail, each using the
                     // strength of its own map.
                     Color col = ApiTanSeal330.GetPixel(y, x);
-                    c = (int)col.A - (int)(255 - DarknessWaterMark[2]); //Blue
+                    c = col.A - (255 - DarknessWaterMark[2]); //Blue
                     c = c < 0 ? 0 : c;
                     Color MCr = Color.FromArgb(c, col);
 
-                    c = (int)col.A - (int)(255 - DarknessWaterMark[0]); //Red
+                    c = col.A - (255 - DarknessWaterMark[0]); //Red
                     c = c < 0 ? 0 : c;
                     Color Red = Color.FromArgb(c, col);
-                    c = (int)col.A - (int)(255 - DarknessWaterMark[1]); //Green
+                    c = col.A - (255 - DarknessWaterMark[1]); //Green
                     c = c < 0 ? 0 : c;
                     Color Green = Color.FromArgb(c, col);
 

@@ -250,7 +250,7 @@ namespace ProgressWorker
             Qlock.Set();
             // Scales to 105 rather than 100; e.g. 50 of 100 done gives 52.5+0.5 = 53.
             // Parallel_Value must be set above zero first.
-            Publish((int)((double)((105.0 * Paralell_Cnt)/Parallel_Value)+0.5));
+            Publish((int)(((105.0 * Paralell_Cnt)/Parallel_Value)+0.5));
         }
         public int Parallel_Value = 0;
         public int Paralell_Cnt = 0;

@@ -138,12 +138,12 @@ namespace Utility
                 property = bmp.PropertyItems[index];
                 // Tag 33434 is ExposureTime, stored as two little-endian 32-bit unsigned numbers.
                 // For example, 1 and 125 give 0.008 seconds.
-                numerator = (long)(
+                numerator = (
                     property.Value[0] +
                     (property.Value[1]*256ul) +
                     (property.Value[2]*65536ul) +
                     (property.Value[3]*16777216ul));
-                denominator = (long)(
+                denominator = (
                     property.Value[4] +
                     (property.Value[5]*256ul) +
                     (property.Value[6]*65536ul) +
@@ -157,12 +157,12 @@ namespace Utility
             if (index >= 0)
             {
                 property = bmp.PropertyItems[index];
-                numerator = (long)(
+                numerator = (
                     property.Value[0] +
                     (property.Value[1]*256ul) +
                     (property.Value[2]*65536ul) +
                     (property.Value[3]*16777216ul));
-                denominator = (long)(
+                denominator = (
                     property.Value[4] +
                     (property.Value[5]*256ul) +
                     (property.Value[6]*65536ul) +
