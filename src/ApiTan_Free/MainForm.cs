@@ -25,7 +25,7 @@ namespace ApiTan_Free
             /// True means no worker is running. It goes false in DoWork and true again in
             /// RunWorkerCompleted, and apitanChange refuses new drops while it is false.
             /// </summary>
-            public static bool MainRunWorkerComomplete = true;
+            public static bool MainRunWorkerComplete = true;
         }
 
         #region Main
@@ -115,7 +115,7 @@ namespace ApiTan_Free
             StopFlag.Close = true;
             StopFlag.AllStop = true;
 
-            while (StopFlag.MainRunWorkerComomplete == false) Application.DoEvents();
+            while (StopFlag.MainRunWorkerComplete == false) Application.DoEvents();
 
             // Disposed only after the worker has stopped, since the worker may still be drawing
             // with these bitmaps.
@@ -182,7 +182,7 @@ namespace ApiTan_Free
             // An empty drop does nothing; a null array would throw here.
             if (files.Length == 0) return; //ファイルなし
 
-            if (!StopFlag.MainRunWorkerComomplete)
+            if (!StopFlag.MainRunWorkerComplete)
             {
                 MessageBox.Show("実行中の処理が終了してから、新規画像ファイルをドラッグしてください。", "処理警告", 
                                 MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -247,7 +247,7 @@ namespace ApiTan_Free
         {
             // Set on the worker thread; apitanChange can still start a second run in the short gap
             // before this line executes.
-            StopFlag.MainRunWorkerComomplete = false;
+            StopFlag.MainRunWorkerComplete = false;
             MainRunWorker.DoThread((BackgroundWorker)sender, (MainRunWorker.Param)e.Argument);
         }
 
@@ -258,7 +258,7 @@ namespace ApiTan_Free
 
         private void bkgMain_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            StopFlag.MainRunWorkerComomplete = true;
+            StopFlag.MainRunWorkerComplete = true;
         }
     }
 }
