@@ -51,7 +51,7 @@ namespace ApiTan_Free
         /// ファイル名（フルパス）
         public string FileFullPath = "rgb.jpg";
 
-        private double Sigma = 2.2;
+        private double Gamma = 2.2;
 
         private bool disposedValue;
 
@@ -702,9 +702,9 @@ namespace ApiTan_Free
                     {
                         // Decoding raises the normalised value to 2.2; 128/256 = 0.5 gives
                         // 0.5^2.2, about 0.218.
-                        reds[y, x] = (float)Math.Pow(cred[y, x] / divpix, Sigma);
-                        greens[y, x] = (float)Math.Pow(cgreen[y, x] / divpix, Sigma);
-                        blues[y, x] = (float)Math.Pow(cblue[y, x] / divpix, Sigma);
+                        reds[y, x] = (float)Math.Pow(cred[y, x] / divpix, Gamma);
+                        greens[y, x] = (float)Math.Pow(cgreen[y, x] / divpix, Gamma);
+                        blues[y, x] = (float)Math.Pow(cblue[y, x] / divpix, Gamma);
                     }
                 }
             }
@@ -718,9 +718,9 @@ namespace ApiTan_Free
                 {
                     for (int x = 0; x < width; x++)
                     {
-                        reds[y, x] = (float)Math.Pow(red[y, x] / divpix, Sigma);
-                        greens[y, x] = (float)Math.Pow(green[y, x] / divpix, Sigma);
-                        blues[y, x] = (float)Math.Pow(blue[y, x] / divpix, Sigma);
+                        reds[y, x] = (float)Math.Pow(red[y, x] / divpix, Gamma);
+                        greens[y, x] = (float)Math.Pow(green[y, x] / divpix, Gamma);
+                        blues[y, x] = (float)Math.Pow(blue[y, x] / divpix, Gamma);
                     }
                 }
             }
@@ -765,17 +765,17 @@ namespace ApiTan_Free
                         // Encoding takes the 1/2.2 power, scales by rounds and rounds half up;
                         // 0.218 gives 0.5 * 256 + 0.5, which truncates to 128, inverting the
                         // decode.
-                        buff = (int)(Math.Pow(reds[y, x], 1 / Sigma) * rounds + 0.5);
+                        buff = (int)(Math.Pow(reds[y, x], 1 / Gamma) * rounds + 0.5);
                         buff = (buff < 0) ? 0 : buff;
                         // Values above 255 are held at 255 so they fit the byte channel, for BIT_10
                         // and NORMALIZATION as for BIT_8.
                         buff = (buff > byte.MaxValue) ? byte.MaxValue : buff;
                         cred[y, x] = (byte)buff;
-                        buff = (int)(Math.Pow(greens[y, x], 1 / Sigma) * rounds + 0.5);
+                        buff = (int)(Math.Pow(greens[y, x], 1 / Gamma) * rounds + 0.5);
                         buff = (buff < 0) ? 0 : buff;
                         buff = (buff > byte.MaxValue) ? byte.MaxValue : buff;
                         cgreen[y, x] = (byte)buff;
-                        buff = (int)(Math.Pow(blues[y, x], 1 / Sigma) * rounds + 0.5);
+                        buff = (int)(Math.Pow(blues[y, x], 1 / Gamma) * rounds + 0.5);
                         buff = (buff < 0) ? 0 : buff;
                         buff = (buff > byte.MaxValue) ? byte.MaxValue : buff;
                         cblue[y, x] = (byte)buff;
@@ -796,15 +796,15 @@ namespace ApiTan_Free
                 {
                     for (int x = 0; x < width; x++)
                     {
-                        buff = (int)(Math.Pow(reds[y, x], 1 / Sigma) * rounds + 0.5);
+                        buff = (int)(Math.Pow(reds[y, x], 1 / Gamma) * rounds + 0.5);
                         buff = (buff < 0) ? 0 : buff;
                         buff = (buff > byte.MaxValue) ? byte.MaxValue : buff;
                         red[y, x] = (byte)buff;
-                        buff = (int)(Math.Pow(greens[y, x], 1 / Sigma) * rounds + 0.5);
+                        buff = (int)(Math.Pow(greens[y, x], 1 / Gamma) * rounds + 0.5);
                         buff = (buff < 0) ? 0 : buff;
                         buff = (buff > byte.MaxValue) ? byte.MaxValue : buff;
                         green[y, x] = (byte)buff;
-                        buff = (int)(Math.Pow(blues[y, x], 1 / Sigma) * rounds + 0.5);
+                        buff = (int)(Math.Pow(blues[y, x], 1 / Gamma) * rounds + 0.5);
                         buff = (buff < 0) ? 0 : buff;
                         buff = (buff > byte.MaxValue) ? byte.MaxValue : buff;
                         blue[y, x] = (byte)buff;
