@@ -242,22 +242,22 @@ namespace ProgressWorker
             Qlock.Set();
             PreValue = prm.Value;
         }
-        public void Publish_Parellel(int value)
+        public void Publish_Parallel(int value)
         {
             Qlock.WaitOne();
             // The counter update is under Qlock because parallel workers call this concurrently.
-            Paralell_Cnt += value;
+            Parallel_Cnt += value;
             Qlock.Set();
             // Scales to 105 rather than 100; e.g. 50 of 100 done gives 52.5+0.5 = 53.
             // Parallel_Value must be set above zero first.
-            Publish((int)(((105.0 * Paralell_Cnt)/Parallel_Value)+0.5));
+            Publish((int)(((105.0 * Parallel_Cnt)/Parallel_Value)+0.5));
         }
         public int Parallel_Value = 0;
-        public int Paralell_Cnt = 0;
-        public void Publish_Parellel_Init(int total)
+        public int Parallel_Cnt = 0;
+        public void Publish_Parallel_Init(int total)
         {
             Parallel_Value = total;
-            Paralell_Cnt = 0;
+            Parallel_Cnt = 0;
         }
     }
 }

@@ -31,7 +31,7 @@ namespace TelveNo
             LabE_Create,
             LabDataSave,
         }
-        public enmCommand enmCommanName;
+        public enmCommand enmCommandName;
         public float[][,] Data;
         public DataFiles Datafiles = new DataFiles();
     }
@@ -41,7 +41,7 @@ namespace TelveNo
         public int Height = 0;
         public enmDataType enmdataType;
         public enmProjectionType enmPjType;
-        public string AplliName = "";
+        public string AppliName = "";
         public string Directory = "";
         public string Filename = "";
         public string[] Filenames = null;
@@ -53,7 +53,7 @@ namespace TelveNo
         public static DataFiles Duplicate(DataFiles d0)
         {
             DataFiles d1 = new DataFiles();
-            d1.AplliName = d0.AplliName;
+            d1.AppliName = d0.AppliName;
             d1.Directory = d0.Directory;
             d1.Filename = d0.Filename;
             d1.Width = d0.Width;
