@@ -73,10 +73,7 @@ namespace TelveNo
                     int xx = Math.Min((int)Math.Round(i / zoomFactorX), image1Width - 1);
                     int yy = Math.Min((int)Math.Round(j / zoomFactorY), image1Height - 1);
 
-                    if (xx < image1Width && yy < image1Height)
-                    {
-                        out2Dat[j, i] = dat[yy, xx];
-                    }
+                    out2Dat[j, i] = dat[yy, xx];
                 }
             }
 
@@ -673,18 +670,13 @@ namespace TelveNo
                     int xx = Math.Min((int)Math.Round(i / zoomFactorX), image1Width - 1);
                     int yy = Math.Min((int)Math.Round(j / zoomFactorY), image1Height - 1);
 
-                    // 元の画像の範囲内の時のみ処理
-                    if (xx < image1Width && yy < image1Height)
-                    {
-                        out0Dat[j, i] = val0[yy, xx];
-                        out1Dat[j, i] = val1[yy, xx];
-                        out2Dat[j, i] = val2[yy, xx];
+                    out0Dat[j, i] = val0[yy, xx];
+                    out1Dat[j, i] = val1[yy, xx];
+                    out2Dat[j, i] = val2[yy, xx];
 
-                        // The running peak of the Y channel (val1) is taken over the copied
-                        // pixels. This overload does not reset it, so the incoming value acts as a
-                        // floor.
-                        maxLumi = Math.Max(maxLumi, out1Dat[j, i]);
-                    }
+                    // The running peak of the Y channel (val1) is taken over the copied pixels.
+                    // This overload does not reset it, so the incoming value acts as a floor.
+                    maxLumi = Math.Max(maxLumi, out1Dat[j, i]);
                 }
             }
 
